@@ -30,6 +30,7 @@ namespace ValheimSagaStats
     {
         private readonly string _directory;
         private readonly string _filePath;
+        private bool _loadFailed;
 
         public StatsData Data { get; private set; } = new StatsData();
 
@@ -41,6 +42,7 @@ namespace ValheimSagaStats
 
         public void Load()
         {
+            _loadFailed = false;
             try
             {
                 if (!Directory.Exists(_directory)) Directory.CreateDirectory(_directory);
@@ -80,6 +82,8 @@ namespace ValheimSagaStats
             }
             catch (Exception e)
             {
+                // Save then leaves the file alone, so the totals it holds are not overwritten.
+                _loadFailed = true;
                 Debug.LogWarning("[Valheim Saga Stats] Load failed: " + e.Message);
             }
         }
@@ -103,6 +107,7 @@ namespace ValheimSagaStats
 
         public void Save()
         {
+            if (_loadFailed) return;
             try
             {
                 if (!Directory.Exists(_directory)) Directory.CreateDirectory(_directory);
@@ -152,6 +157,7 @@ namespace ValheimSagaStats
         {
             // The new totals are saved at once, so the reset carries over to the next session.
             Data = new StatsData();
+            _loadFailed = false;
             Save();
         }
     }
